@@ -13,7 +13,7 @@ namespace CodePlex.SharePointInstaller
     /// <summary>
     /// Trial licensing control.
     /// </summary>
-    public class DPTrialControl : Control
+    public class DPTrialControl : InstallerControl
     {
         #region Private fields
 
@@ -48,9 +48,9 @@ namespace CodePlex.SharePointInstaller
         /// Performs setup/initialization on the control.
         /// </summary>
         /// <param name="options">User provided installation parameters.</param>
-        protected internal override void Open(Options options)
+        protected internal override void Open(bool isPrev, InstallOptions options)
         {
-            base.Open(options);
+            base.Open(isPrev, options);
 
             // With an existing licence the whole key form is hidden and Next is enabled at once,
             // so the step can be passed without input.

@@ -7,7 +7,7 @@ namespace CodePlex.SharePointInstaller
     /// <summary>
     /// Check control page for SCP install.
     /// </summary>
-    public class SCPCheckControl : Control
+    public class SCPCheckControl : InstallerControl
     {
         #region Private fields
 
@@ -46,9 +46,9 @@ namespace CodePlex.SharePointInstaller
         /// Performs setup/initialization on the control.
         /// </summary>
         /// <param name="options">User provided installation parameters.</param>
-        protected internal override void Open(Options options)
+        protected internal override void Open(bool isPrev, InstallOptions options)
         {
-            base.Open(options);
+            base.Open(isPrev, options);
 
             // The page shows the designer's default title and description unless the registry
             // reports one of the three product types below; any other type leaves that default
