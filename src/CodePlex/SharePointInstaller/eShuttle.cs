@@ -129,6 +129,7 @@ namespace CodePlex.SharePointInstaller
             do
             {
             } while (IISProcess.HasExited == false);
+            IISProcess.Dispose();
         }
         #endregion
         #region AddeShuttleCustomPagesNavigation
@@ -270,12 +271,15 @@ namespace CodePlex.SharePointInstaller
             try
             {
                 GACInstaller gac = new GACInstaller();
-                // The paths are relative to the process working directory, so they resolve only
-                // when setup runs from its own folder. Failures are ignored entirely.
-                gac.Install(@"Resources\DataVisualization\System.Web.DataVisualization.dll");
-                gac.Install(@"Resources\DataVisualization\System.Web.DataVisualization.Design.dll");
+                // The paths are taken from setup's own folder, whatever the working directory.
+                // Failures are logged and installation goes on.
+                gac.Install(Path.Combine(Application.StartupPath, @"Resources\DataVisualization\System.Web.DataVisualization.dll"));
+                gac.Install(Path.Combine(Application.StartupPath, @"Resources\DataVisualization\System.Web.DataVisualization.Design.dll"));
             }
-            catch { }
+            catch (Exception ex)
+            {
+                Logger.Error(this.GetType(), "Error occurred in UpdateDLLInGAC", ex);
+            }
         }
         #endregion
         #region RESET Timer Job Service
@@ -397,15 +401,14 @@ namespace CodePlex.SharePointInstaller
             try
             {
                 Logger.Debug(this.GetType(), "UpgradeDatabaseScripts started.");
-                // GetEshuttleversion swallows its own errors and returns an empty string, so a
-                // failed read still reaches the master page update.
+                // GetEshuttleversion rethrows a failed read, so the catch below reports it and no
+                // later step runs.
                 string strVersion = GetEshuttleversion();
 
                 // The version comparisons are exact string matches and each branch runs every
                 // later step in order. A database at 10.3 passes through 10.3.1, 10.4 and 10.5 to
-                // reach 10.6. Any other value, including 10.6 itself or an empty string from a
-                // failed version read, runs no script steps. Only the master page update then
-                // runs.
+                // reach 10.6. Any other value, including 10.6 itself or an empty Versions table,
+                // runs no script steps. Only the master page update then runs.
                 if (strVersion == "10.3")
                 {
                     Logger.Debug(this.GetType(), "DBVersion 10.3.");
@@ -491,6 +494,7 @@ namespace CodePlex.SharePointInstaller
                 if (dstRecords != null)
                 {
                     DataTable dtRecord = dstRecords.Tables[0];
+                    int failedRows = 0;
                     foreach (DataRow userdr in dtRecord.Rows)
                     {
                         sapPassword = userdr["PASSWORD"].ToString();
@@ -498,48 +502,58 @@ namespace CodePlex.SharePointInstaller
                         // Empty passwords are skipped and keep their stored value.
                         if (!String.IsNullOrEmpty(sapPassword))
                         {
-                            userName = "System Upgrade";
-                            DateTime currentTime = System.DateTime.Now;
-                            // The modification time is stored as an ISO 8601 string of the UTC
-                            // time.
-                            string modifiedOn = this.GetISO8601FormattedString(currentTime.ToUniversalTime());
-                            Cryptor des = new Cryptor();
-                            // The stored value is decrypted with the older cipher and re-encrypted
-                            // with the newer one. Running this twice would feed an already
-                            // re-encrypted value to the old decryptor. An exception from either
-                            // side ends the whole loop via the outer catch, so rows after a
-                            // failing one stay unconverted.
-                            string plainTextPassword = des.Decrypt(sapPassword);
-                            string encryptedAESPassword = Talberen.UtilityFunctions.EncryptionDecryption.EncryptionHandler.EncryptString(plainTextPassword);
-                            string strUpdate = "UPDATE SAPCREDENTIALS SET PASSWORD = @PASSWORD," +
-                                    "  MODIFIEDBY = @MODIFIEDBY," +
-                                    "  MODIFIEDON = @MODIFIEDON" +
-                                    " WHERE SAPCREDENTIALSID = @SAPCREDENTIALSID";
-                            param = new SqlParameter[4];
-                            param[0] = new SqlParameter("@PASSWORD", encryptedAESPassword);
-                            param[1] = new SqlParameter("@MODIFIEDBY", userName);
-                            param[2] = new SqlParameter("@MODIFIEDON", modifiedOn);
-                            param[3] = new SqlParameter("@SAPCREDENTIALSID", sapCredentialid);
-
-                            // The ID is passed as the text read from the row and is matched as a
-                            // parameter, not concatenated into the SQL.
-                            int updated = Convert.ToInt32(SqlHelper.ExecuteNonQuery(strBASEPATH, CommandType.Text, strUpdate, param));
-
-                            if (updated > 0)
+                            try
                             {
-                                Logger.Debug(this.GetType(), "user SapCredentialId " + sapCredentialid + " Password updated to AES encryption");
+                                userName = "System Upgrade";
+                                DateTime currentTime = System.DateTime.Now;
+                                // The modification time is stored as an ISO 8601 string of the UTC
+                                // time.
+                                string modifiedOn = this.GetISO8601FormattedString(currentTime.ToUniversalTime());
+                                Cryptor des = new Cryptor();
+                                // The stored value is decrypted with the older cipher and re-encrypted
+                                // with the newer one. Running this twice would feed an already
+                                // re-encrypted value to the old decryptor.
+                                string plainTextPassword = des.Decrypt(sapPassword);
+                                string encryptedAESPassword = Talberen.UtilityFunctions.EncryptionDecryption.EncryptionHandler.EncryptString(plainTextPassword);
+                                string strUpdate = "UPDATE SAPCREDENTIALS SET PASSWORD = @PASSWORD," +
+                                        "  MODIFIEDBY = @MODIFIEDBY," +
+                                        "  MODIFIEDON = @MODIFIEDON" +
+                                        " WHERE SAPCREDENTIALSID = @SAPCREDENTIALSID";
+                                param = new SqlParameter[4];
+                                param[0] = new SqlParameter("@PASSWORD", encryptedAESPassword);
+                                param[1] = new SqlParameter("@MODIFIEDBY", userName);
+                                param[2] = new SqlParameter("@MODIFIEDON", modifiedOn);
+                                param[3] = new SqlParameter("@SAPCREDENTIALSID", sapCredentialid);
+
+                                // The ID is passed as the text read from the row and is matched as a
+                                // parameter, not concatenated into the SQL.
+                                int updated = Convert.ToInt32(SqlHelper.ExecuteNonQuery(strBASEPATH, CommandType.Text, strUpdate, param));
+
+                                if (updated > 0)
+                                {
+                                    Logger.Debug(this.GetType(), "user SapCredentialId " + sapCredentialid + " Password updated to AES encryption");
+                                }
+                                else
+                                {
+                                    Logger.Error(this.GetType(), "user SapCredentialId " + sapCredentialid + " Password not updated to AES encryption");
+                                }
                             }
-                            else
+                            catch (Exception ex)
                             {
-                                Logger.Error(this.GetType(), "user SapCredentialId " + sapCredentialid + " Password not updated to AES encryption");
+                                // A failing row is logged and counted, and the loop goes on with the next one.
+                                failedRows++;
+                                Logger.Error(this.GetType(), "user SapCredentialId " + sapCredentialid + " Password not updated to AES encryption", ex);
                             }
                         }
                     }
+                    if (failedRows > 0)
+                        throw new InstallException(failedRows + " credential passwords were not updated to AES encryption.");
                 }
             }
             catch (Exception ex)
             {
                 Logger.Error(this.GetType(), "Error Occurred while upgrading the Credentials:", ex);
+                throw;
             }
         }
         #endregion
@@ -559,9 +573,7 @@ namespace CodePlex.SharePointInstaller
             {
                 Logger.Debug(this.GetType(), "File exists true.");
                 strScript = string.Empty;
-                // OpenText returns a reader that is never disposed here, so the file handle stays
-                // open until it is finalized.
-                strScript = sqlFile.OpenText().ReadToEnd();
+                strScript = File.ReadAllText(sqlFile.FullName);
                 Logger.Debug(this.GetType(), "Read to end success.");
                 if (!string.IsNullOrEmpty(strScript))
                 {
@@ -581,7 +593,7 @@ namespace CodePlex.SharePointInstaller
             {
                 Logger.Debug(this.GetType(), "File exists true.");
                 strScript = string.Empty;
-                strScript = sqlFile.OpenText().ReadToEnd();
+                strScript = File.ReadAllText(sqlFile.FullName);
                 Logger.Debug(this.GetType(), "Read to end success.");
                 if (!string.IsNullOrEmpty(strScript))
                 {
@@ -600,7 +612,7 @@ namespace CodePlex.SharePointInstaller
             {
                 Logger.Debug(this.GetType(), "File exists true.");
                 strScript = string.Empty;
-                strScript = sqlFile.OpenText().ReadToEnd();
+                strScript = File.ReadAllText(sqlFile.FullName);
                 Logger.Debug(this.GetType(), "Read to end success.");
                 if (!string.IsNullOrEmpty(strScript))
                 {
@@ -618,7 +630,7 @@ namespace CodePlex.SharePointInstaller
             if (sqlFile.Exists)
             {
                 Logger.Debug(this.GetType(), "File exists true.");
-                string strAll = sqlFile.OpenText().ReadToEnd();
+                string strAll = File.ReadAllText(sqlFile.FullName);
                 Logger.Debug(this.GetType(), "Read to end success.");
 
                 if (!string.IsNullOrEmpty(strAll))
@@ -648,7 +660,7 @@ namespace CodePlex.SharePointInstaller
             if (sqlFile.Exists)
             {
                 Logger.Debug(this.GetType(), "File exists true.");
-                string strTrigger = sqlFile.OpenText().ReadToEnd();
+                string strTrigger = File.ReadAllText(sqlFile.FullName);
                 Logger.Debug(this.GetType(), "Read to end success.");
 
                 if (!string.IsNullOrEmpty(strTrigger))
@@ -691,7 +703,7 @@ namespace CodePlex.SharePointInstaller
             {
                 Logger.Debug(this.GetType(), "File exists true.");
                 strScript = string.Empty;
-                strScript = sqlFile.OpenText().ReadToEnd();
+                strScript = File.ReadAllText(sqlFile.FullName);
                 Logger.Debug(this.GetType(), "Read to end success.");
                 if (!string.IsNullOrEmpty(strScript))
                 {
@@ -711,7 +723,7 @@ namespace CodePlex.SharePointInstaller
             {
                 Logger.Debug(this.GetType(), "File exists true.");
                 strScript = string.Empty;
-                strScript = sqlFile.OpenText().ReadToEnd();
+                strScript = File.ReadAllText(sqlFile.FullName);
                 Logger.Debug(this.GetType(), "Read to end success.");
                 if (!string.IsNullOrEmpty(strScript))
                 {
@@ -730,7 +742,7 @@ namespace CodePlex.SharePointInstaller
             {
                 Logger.Debug(this.GetType(), "File exists true.");
                 strScript = string.Empty;
-                strScript = sqlFile.OpenText().ReadToEnd();
+                strScript = File.ReadAllText(sqlFile.FullName);
                 Logger.Debug(this.GetType(), "Read to end success.");
                 if (!string.IsNullOrEmpty(strScript))
                 {
@@ -748,7 +760,7 @@ namespace CodePlex.SharePointInstaller
             if (sqlFile.Exists)
             {
                 Logger.Debug(this.GetType(), "File exists true.");
-                string strAll = sqlFile.OpenText().ReadToEnd();
+                string strAll = File.ReadAllText(sqlFile.FullName);
                 Logger.Debug(this.GetType(), "Read to end success.");
 
                 if (!string.IsNullOrEmpty(strAll))
@@ -776,7 +788,7 @@ namespace CodePlex.SharePointInstaller
             if (sqlFile.Exists)
             {
                 Logger.Debug(this.GetType(), "File exists true.");
-                string strTrigger = sqlFile.OpenText().ReadToEnd();
+                string strTrigger = File.ReadAllText(sqlFile.FullName);
                 Logger.Debug(this.GetType(), "Read to end success.");
 
                 if (!string.IsNullOrEmpty(strTrigger))
@@ -821,7 +833,7 @@ namespace CodePlex.SharePointInstaller
             {
                 Logger.Debug(this.GetType(), "File exists true.");
                 strScript = string.Empty;
-                strScript = sqlFile.OpenText().ReadToEnd();
+                strScript = File.ReadAllText(sqlFile.FullName);
                 Logger.Debug(this.GetType(), "Read to end success.");
                 if (!string.IsNullOrEmpty(strScript))
                 {
@@ -843,7 +855,7 @@ namespace CodePlex.SharePointInstaller
             {
                 Logger.Debug(this.GetType(), "File exists true.");
                 string strAll = string.Empty;
-                strAll = sqlFile.OpenText().ReadToEnd();
+                strAll = File.ReadAllText(sqlFile.FullName);
                 Logger.Debug(this.GetType(), "Read to end success.");
 
                 if (!string.IsNullOrEmpty(strAll))
@@ -885,7 +897,7 @@ namespace CodePlex.SharePointInstaller
             {
                 Logger.Debug(this.GetType(), "File exists true.");
                 strScript = string.Empty;
-                strScript = sqlFile.OpenText().ReadToEnd();
+                strScript = File.ReadAllText(sqlFile.FullName);
                 Logger.Debug(this.GetType(), "Read to end success.");
                 if (!string.IsNullOrEmpty(strScript))
                 {
@@ -907,7 +919,7 @@ namespace CodePlex.SharePointInstaller
             {
                 Logger.Debug(this.GetType(), "File exists true.");
                 string strAll = string.Empty;
-                strAll = sqlFile.OpenText().ReadToEnd();
+                strAll = File.ReadAllText(sqlFile.FullName);
                 Logger.Debug(this.GetType(), "Read to end success.");
 
                 if (!string.IsNullOrEmpty(strAll))
@@ -1041,7 +1053,7 @@ namespace CodePlex.SharePointInstaller
             catch (Exception ex)
             {
                 Logger.Error(this.GetType(), "Error occured.", ex);
-                MessageBox.Show(ex.Message);
+                throw;
             }
             Logger.Debug(this.GetType(), "GetEshuttleversion complete.");
             return strVersion;
@@ -1055,7 +1067,7 @@ namespace CodePlex.SharePointInstaller
             {
                 Logger.Debug(this.GetType(), "File exists true.");
                 string strScript = string.Empty;
-                strScript = sqlFile.OpenText().ReadToEnd();
+                strScript = File.ReadAllText(sqlFile.FullName);
                 // The whole file is sent as one batch without splitting on <GO> or cleaning.
                 bool blnSuccess = this.AddNewTables(strScript);
                 Logger.Debug(this.GetType(), "bolSuccess." + blnSuccess);
@@ -1072,10 +1084,10 @@ namespace CodePlex.SharePointInstaller
         {
             Logger.Debug(this.GetType(), "CleanSQLScript started.");
             // Clean the comments
-            pstrSQLscript = Regex.Replace(pstrSQLscript, "([/*][*]).*([*][/])", string.Empty);
+            pstrSQLscript = Regex.Replace(pstrSQLscript, "([/*][*]).*?([*][/])", string.Empty);
 
             // Remove unwanted extra spaces and tabs
-            pstrSQLscript = Regex.Replace(pstrSQLscript, "\\s{2,}", " ");
+            pstrSQLscript = Regex.Replace(pstrSQLscript, "[ \\t]{2,}", " ");
 
             // Remove all the tabs
             pstrSQLscript = Regex.Replace(pstrSQLscript, "\t", " ");
