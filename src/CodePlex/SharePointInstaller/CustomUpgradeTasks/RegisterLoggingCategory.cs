@@ -59,8 +59,7 @@ namespace CodePlex.SharePointInstaller.CustomUpgradeTasks
 		/// Executor is created in the child domain. The types are loaded by name there, so they
 		/// never load into the installer's domain.
 		/// </summary>
-		[Serializable]
-		public class Executor
+		public class Executor : MarshalByRefObject
 		{
 			public Result Execute()
 			{
@@ -90,6 +89,7 @@ namespace CodePlex.SharePointInstaller.CustomUpgradeTasks
 			}
 		}
 
+		[Serializable]
 		public class Result
 		{
 			public Result()

@@ -70,10 +70,10 @@ namespace CodePlex.SharePointInstaller.CustomUpgradeTasks
 				{
 					Log.WriteLine("Processing sites in Site Collection @ " + siteCollection.Url);
 
-					// Only RootWeb is disposed here. Child webs opened in recurseSites are not
-					// disposed.
+					// RootWeb is disposed here, child webs in recurseSites and the site collection last.
 					using (var rootSite = siteCollection.RootWeb)
 						recurseSites(rootSite);
+					siteCollection.Dispose();
 				}
 			}
 
@@ -92,6 +92,7 @@ namespace CodePlex.SharePointInstaller.CustomUpgradeTasks
 			foreach (SPWeb childSite in site.Webs)
 			{
 				recurseSites(childSite);
+				childSite.Dispose();
 			}
 		}
 
@@ -175,11 +176,11 @@ namespace CodePlex.SharePointInstaller.CustomUpgradeTasks
 				webPartManager.DeleteWebPart(webPart);
 			}
 
+			// Update runs before the check-in, while the page is still checked out.
+			page.Update();
+
 			if (requireCheckin)
 				checkInPage(Log, page);
-
-			// Update runs after the check-in, whether or not this call did the check-out.
-			page.Update();
 		}
 	}
 

@@ -116,10 +116,10 @@ namespace CodePlex.SharePointInstaller.CustomUpgradeTasks
 								else
 								{
 									log.WriteLine("\t\t\tPage is already checked out to user " + page.CheckedOutBy.Name + " but will try again.");
-									// Retry recurses with no limit, so the user can keep choosing
-									// Retry until the other user releases the page or Cancel is
-									// chosen.
-									result = maybeCheckOutPage(log, page, parentList, parentSite, out requireCheckIn);
+									// Retry recurses with no limit and reads the page again, so the user
+									// can keep choosing Retry until the other user releases the page or
+									// Cancel is chosen.
+									result = maybeCheckOutPage(log, parentSite.GetFile(page.UniqueId), parentList, parentSite, out requireCheckIn);
 								}
 							}
 							break;
@@ -137,7 +137,7 @@ namespace CodePlex.SharePointInstaller.CustomUpgradeTasks
 				else
 				{
 					log.WriteLine("\t\t\tFailed to check-out page: " + page.Url + " but will try again.");
-					result = maybeCheckOutPage(log, page, parentList, parentSite, out requireCheckIn);
+					result = maybeCheckOutPage(log, parentSite.GetFile(page.UniqueId), parentList, parentSite, out requireCheckIn);
 				}
 			}
 			return result;
