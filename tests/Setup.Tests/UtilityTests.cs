@@ -81,10 +81,10 @@ namespace Setup.Tests
         [Fact]
         public void AQueryStringSplitsIntoItsNameValuePairs()
         {
-            NameValueCollection values = EvviriaHttpUtils.String2NameValueCollection("a=1&b=2&c");
+            NameValueCollection values = EvviriaHttpUtils.String2NameValueCollection("a=1&b=2&c&d=x0==");
 
-            Assert.Equal(new[] { "a", "b" }, values.AllKeys);
-            Assert.Equal(new[] { "1", "2" }, new[] { values["a"], values["b"] });
+            Assert.Equal(new[] { "a", "b", "d" }, values.AllKeys);
+            Assert.Equal(new[] { "1", "2", "x0==" }, new[] { values["a"], values["b"], values["d"] });
         }
     }
 }

@@ -59,7 +59,7 @@ namespace Evviria.WebReader.Common.Utils
             string[] querySegments = Regex.Split(queryString, "&");
             foreach (string segment in querySegments)
             {
-                string[] parts = Regex.Split(segment, "=");
+                string[] parts = segment.Split(new char[] { '=' }, 2);
                 if (parts.Length == 2)
                 {
                     queryParamas.Add(parts[0], parts[1]);
