@@ -485,10 +485,10 @@ namespace CodePlex.SharePointInstaller
                 SqlParameter[] param;
                 DataSet dstRecords;
                 string userName, sapPassword, sapCredentialid;
-                string strBASEPATH = GetDBConStringFarmLevel();
+                string strConnection = GetDBConStringFarmLevel();
 
                 string strSQL = "SELECT SAPCREDENTIALSID, PASSWORD FROM SAPCREDENTIALS";
-                dstRecords = SqlHelper.ExecuteDataset(strBASEPATH, CommandType.Text, strSQL);
+                dstRecords = SqlHelper.ExecuteDataset(strConnection, CommandType.Text, strSQL);
 
                 // Only the first table of the result is read.
                 if (dstRecords != null)
@@ -527,7 +527,7 @@ namespace CodePlex.SharePointInstaller
 
                                 // The ID is passed as the text read from the row and is matched as a
                                 // parameter, not concatenated into the SQL.
-                                int updated = Convert.ToInt32(SqlHelper.ExecuteNonQuery(strBASEPATH, CommandType.Text, strUpdate, param));
+                                int updated = Convert.ToInt32(SqlHelper.ExecuteNonQuery(strConnection, CommandType.Text, strUpdate, param));
 
                                 if (updated > 0)
                                 {
@@ -572,7 +572,6 @@ namespace CodePlex.SharePointInstaller
             if (sqlFile.Exists)
             {
                 Logger.Debug(this.GetType(), "File exists true.");
-                strScript = string.Empty;
                 strScript = File.ReadAllText(sqlFile.FullName);
                 Logger.Debug(this.GetType(), "Read to end success.");
                 if (!string.IsNullOrEmpty(strScript))
@@ -592,7 +591,6 @@ namespace CodePlex.SharePointInstaller
             if (sqlFile.Exists)
             {
                 Logger.Debug(this.GetType(), "File exists true.");
-                strScript = string.Empty;
                 strScript = File.ReadAllText(sqlFile.FullName);
                 Logger.Debug(this.GetType(), "Read to end success.");
                 if (!string.IsNullOrEmpty(strScript))
@@ -611,7 +609,6 @@ namespace CodePlex.SharePointInstaller
             if (sqlFile.Exists)
             {
                 Logger.Debug(this.GetType(), "File exists true.");
-                strScript = string.Empty;
                 strScript = File.ReadAllText(sqlFile.FullName);
                 Logger.Debug(this.GetType(), "Read to end success.");
                 if (!string.IsNullOrEmpty(strScript))
@@ -643,12 +640,10 @@ namespace CodePlex.SharePointInstaller
                     string[] strArray = strAll.Split(spliterString, StringSplitOptions.RemoveEmptyEntries);
 
                     // Execute all the stored procedures one by one
-                    foreach (string sp_202 in strArray)
+                    foreach (string batch in strArray)
                     {
-                        strScript = string.Empty;
-                        strScript = sp_202;
                         // Add new tables to DB
-                        blnSuccess = this.AddNewTables(strScript);
+                        blnSuccess = this.AddNewTables(batch);
                         Logger.Debug(this.GetType(), "new tables added." + blnSuccess);
                     }
                 }
@@ -671,12 +666,10 @@ namespace CodePlex.SharePointInstaller
                     string[] strArray = strTrigger.Split(spliterString, StringSplitOptions.RemoveEmptyEntries);
 
                     // Execute all the stored procedures one by one
-                    foreach (string sp_202 in strArray)
+                    foreach (string batch in strArray)
                     {
-                        strScript = string.Empty;
-                        strScript = sp_202;
                         // Add new tables to DB
-                        blnSuccess = this.AddNewTables(strScript);
+                        blnSuccess = this.AddNewTables(batch);
 
                         Logger.Debug(this.GetType(), "new tables added." + blnSuccess);
                     }
@@ -702,7 +695,6 @@ namespace CodePlex.SharePointInstaller
             if (sqlFile.Exists)
             {
                 Logger.Debug(this.GetType(), "File exists true.");
-                strScript = string.Empty;
                 strScript = File.ReadAllText(sqlFile.FullName);
                 Logger.Debug(this.GetType(), "Read to end success.");
                 if (!string.IsNullOrEmpty(strScript))
@@ -722,7 +714,6 @@ namespace CodePlex.SharePointInstaller
             if (sqlFile.Exists)
             {
                 Logger.Debug(this.GetType(), "File exists true.");
-                strScript = string.Empty;
                 strScript = File.ReadAllText(sqlFile.FullName);
                 Logger.Debug(this.GetType(), "Read to end success.");
                 if (!string.IsNullOrEmpty(strScript))
@@ -741,7 +732,6 @@ namespace CodePlex.SharePointInstaller
             if (sqlFile.Exists)
             {
                 Logger.Debug(this.GetType(), "File exists true.");
-                strScript = string.Empty;
                 strScript = File.ReadAllText(sqlFile.FullName);
                 Logger.Debug(this.GetType(), "Read to end success.");
                 if (!string.IsNullOrEmpty(strScript))
@@ -771,12 +761,10 @@ namespace CodePlex.SharePointInstaller
                     string[] strArray = strAll.Split(spliterString, StringSplitOptions.RemoveEmptyEntries);
 
                     // Execute all the stored procedures one by one
-                    foreach (string sp_202 in strArray)
+                    foreach (string batch in strArray)
                     {
-                        strScript = string.Empty;
-                        strScript = sp_202;
                         // Add new tables to DB
-                        blnSuccess = this.AddNewTables(strScript);
+                        blnSuccess = this.AddNewTables(batch);
                         Logger.Debug(this.GetType(), "new tables added." + blnSuccess);
                     }
                 }
@@ -799,12 +787,10 @@ namespace CodePlex.SharePointInstaller
                     string[] strArray = strTrigger.Split(spliterString, StringSplitOptions.RemoveEmptyEntries);
 
                     // Execute all the stored procedures one by one
-                    foreach (string sp_202 in strArray)
+                    foreach (string batch in strArray)
                     {
-                        strScript = string.Empty;
-                        strScript = sp_202;
                         // Add new tables to DB
-                        blnSuccess = this.AddNewTables(strScript);
+                        blnSuccess = this.AddNewTables(batch);
 
                         Logger.Debug(this.GetType(), "new tables added." + blnSuccess);
                     }
@@ -832,7 +818,6 @@ namespace CodePlex.SharePointInstaller
             if (sqlFile.Exists)
             {
                 Logger.Debug(this.GetType(), "File exists true.");
-                strScript = string.Empty;
                 strScript = File.ReadAllText(sqlFile.FullName);
                 Logger.Debug(this.GetType(), "Read to end success.");
                 if (!string.IsNullOrEmpty(strScript))
@@ -854,8 +839,7 @@ namespace CodePlex.SharePointInstaller
             if (sqlFile.Exists)
             {
                 Logger.Debug(this.GetType(), "File exists true.");
-                string strAll = string.Empty;
-                strAll = File.ReadAllText(sqlFile.FullName);
+                string strAll = File.ReadAllText(sqlFile.FullName);
                 Logger.Debug(this.GetType(), "Read to end success.");
 
                 if (!string.IsNullOrEmpty(strAll))
@@ -866,12 +850,10 @@ namespace CodePlex.SharePointInstaller
                     string[] strArray = strAll.Split(spliterString, StringSplitOptions.RemoveEmptyEntries);
 
                     // Execute all the stored procedures one by one
-                    foreach (string sp_202 in strArray)
+                    foreach (string batch in strArray)
                     {
-                        strScript = string.Empty;
-                        strScript = sp_202;
                         // Add new tables to DB
-                        blnSuccess = this.AddNewTables(strScript);
+                        blnSuccess = this.AddNewTables(batch);
                         Logger.Debug(this.GetType(), "new tables added." + blnSuccess);
                     }
                 }
@@ -896,7 +878,6 @@ namespace CodePlex.SharePointInstaller
             if (sqlFile.Exists)
             {
                 Logger.Debug(this.GetType(), "File exists true.");
-                strScript = string.Empty;
                 strScript = File.ReadAllText(sqlFile.FullName);
                 Logger.Debug(this.GetType(), "Read to end success.");
                 if (!string.IsNullOrEmpty(strScript))
@@ -918,8 +899,7 @@ namespace CodePlex.SharePointInstaller
             if (sqlFile.Exists)
             {
                 Logger.Debug(this.GetType(), "File exists true.");
-                string strAll = string.Empty;
-                strAll = File.ReadAllText(sqlFile.FullName);
+                string strAll = File.ReadAllText(sqlFile.FullName);
                 Logger.Debug(this.GetType(), "Read to end success.");
 
                 if (!string.IsNullOrEmpty(strAll))
@@ -930,12 +910,10 @@ namespace CodePlex.SharePointInstaller
                     string[] strArray = strAll.Split(spliterString, StringSplitOptions.RemoveEmptyEntries);
 
                     // Execute all the stored procedures one by one
-                    foreach (string sp_202 in strArray)
+                    foreach (string batch in strArray)
                     {
-                        strScript = string.Empty;
-                        strScript = sp_202;
                         // Add new tables to DB
-                        blnSuccess = this.AddNewTables(strScript);
+                        blnSuccess = this.AddNewTables(batch);
                         Logger.Debug(this.GetType(), "new tables added." + blnSuccess);
                     }
                 }
@@ -975,8 +953,7 @@ namespace CodePlex.SharePointInstaller
         private string GetScriptsFilePath(string strFileName)
         {
             Logger.Debug(this.GetType(), "GetScriptsFilePath started.");
-            string FilePath = string.Empty;
-            FilePath = Path.Combine(SPUtility.GetGenericSetupPath(@"TEMPLATE\LAYOUTS\TALBEREN.ESHUTTLE\UPGRADESQLSCRIPTS\"), strFileName);
+            string FilePath = Path.Combine(SPUtility.GetGenericSetupPath(@"TEMPLATE\LAYOUTS\TALBEREN.ESHUTTLE\UPGRADESQLSCRIPTS\"), strFileName);
             //Patch for sharepoint 2013
             if (InstallConfiguration.SP2013UIVersion.Equals("15", StringComparison.InvariantCultureIgnoreCase))
             {
@@ -997,13 +974,12 @@ namespace CodePlex.SharePointInstaller
             Logger.Debug(this.GetType(), "AddNewTables started.");
             // The connection string is read and decrypted from the farm properties again for every
             // batch.
-            string strBASEPATH = GetDBConStringFarmLevel();
+            string strConnection = GetDBConStringFarmLevel();
             bool blnSuccess = false;
-            string strSQL = pstrSQLScript;
             // With NOCOUNT on, or for DDL, the affected-row count can be -1 or 0, so false here
             // does not by itself mean the script failed. SQL errors surface as exceptions, which
             // propagate to UpgradeDatabaseScripts and stop the remaining steps.
-            int intUpdated = Convert.ToInt32(SqlHelper.ExecuteNonQuery(strBASEPATH, CommandType.Text, strSQL));
+            int intUpdated = Convert.ToInt32(SqlHelper.ExecuteNonQuery(strConnection, CommandType.Text, pstrSQLScript));
 
             if (intUpdated > 0)
             {
@@ -1017,11 +993,11 @@ namespace CodePlex.SharePointInstaller
         private bool RunUpgradeSP(string pstrSQLSP)
         {
             Logger.Debug(this.GetType(), "RunUpgradeSP started.");
-            string strBASEPATH = GetDBConStringFarmLevel();
+            string strConnection = GetDBConStringFarmLevel();
             bool blnSuccess = false;
 
             // The argument is the stored procedure name. No parameters are passed.
-            int intUpdated = Convert.ToInt32(SqlHelper.ExecuteNonQuery(strBASEPATH, CommandType.StoredProcedure, pstrSQLSP));
+            int intUpdated = Convert.ToInt32(SqlHelper.ExecuteNonQuery(strConnection, CommandType.StoredProcedure, pstrSQLSP));
 
             if (intUpdated > 0)
             {
@@ -1066,8 +1042,7 @@ namespace CodePlex.SharePointInstaller
             if (sqlFile.Exists)
             {
                 Logger.Debug(this.GetType(), "File exists true.");
-                string strScript = string.Empty;
-                strScript = File.ReadAllText(sqlFile.FullName);
+                string strScript = File.ReadAllText(sqlFile.FullName);
                 // The whole file is sent as one batch without splitting on <GO> or cleaning.
                 bool blnSuccess = this.AddNewTables(strScript);
                 Logger.Debug(this.GetType(), "bolSuccess." + blnSuccess);
@@ -1099,7 +1074,7 @@ namespace CodePlex.SharePointInstaller
         private string ReplaceEx(string original, string pattern, string replacement)
         {
             Logger.Debug(this.GetType(), "ReplaceEx started.");
-            int count = default(int), position0, position1 = default(int);
+            int count = 0, position0, position1 = 0;
             string upperString = original.ToUpper();
             string upperPattern = pattern.ToUpper();
             // Sizes the output buffer for the worst case of every non-overlapping match being
@@ -1150,16 +1125,16 @@ namespace CodePlex.SharePointInstaller
             try
             {
                 Logger.Debug(this.GetType(), "AdjustDateTimeOffset started.");
-                string strBASEPATH = GetDBConStringFarmLevel();
+                string strConnection = GetDBConStringFarmLevel();
                 SqlParameter[] param = new SqlParameter[1];
                 // The web server's local time is sent as an ISO 8601 string, so the stored
                 // procedure can compare it with SQL Server's clock.
                 string strCurrentTime = SPUtility.CreateISO8601DateTimeFromSystemDateTime(System.DateTime.Now);
 
                 param[0] = new SqlParameter("@CurrentTimeOnServer", strCurrentTime);
-                string strSP_LIST = "AdjustDateTimeOffset";
+                string strSPName = "AdjustDateTimeOffset";
 
-                SqlHelper.ExecuteNonQuery(strBASEPATH, CommandType.StoredProcedure, strSP_LIST, param);
+                SqlHelper.ExecuteNonQuery(strConnection, CommandType.StoredProcedure, strSPName, param);
                 Logger.Debug(this.GetType(), "AdjustDateTimeOffset complete.");
             }
             catch (Exception ex)
@@ -1179,14 +1154,14 @@ namespace CodePlex.SharePointInstaller
         private void UpdateKeyValue(string pstrKey, string pstrValue)
         {
             Logger.Debug(this.GetType(), "UpdateKeyValue started.");
-            string strBASEPATH = GetDBConStringFarmLevel();
+            string strConnection = GetDBConStringFarmLevel();
             SqlParameter[] param = new SqlParameter[2];
             param[0] = new SqlParameter("@KEY", pstrKey);
             param[1] = new SqlParameter("@VALUE", pstrValue);
             // A key with no existing row is not inserted, so the update silently affects zero
             // rows.
             string strSQL = "UPDATE Configuration SET VALUE = @VALUE WHERE [KEY]= @KEY";
-            SqlHelper.ExecuteNonQuery(strBASEPATH, CommandType.Text, strSQL, param);
+            SqlHelper.ExecuteNonQuery(strConnection, CommandType.Text, strSQL, param);
             Logger.Debug(this.GetType(), "UpdateKeyValue complete.");
         }
 
