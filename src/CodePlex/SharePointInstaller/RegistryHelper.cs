@@ -93,22 +93,18 @@ namespace CodePlex.SharePointInstaller
             return GetSiteCollectionsAsList(SiteCollsString);
         }
 
-        private string GetWebAppList(IList<SPWebApplication> Lists)
+        private string GetWebAppList(IList<SPWebApplication> WebApplications)
         {
-            string[] ids = null;
-
             // IDs are joined with ';', e.g. two GUIDs become "guid1;guid2". An empty list stores
             // "", which reads back as an empty list.
-            ids = Lists.Select(i => i.Id.ToString()).ToArray();
+            string[] ids = WebApplications.Select(i => i.Id.ToString()).ToArray();
 
             return string.Join(";", ids);
         }
 
-        private string GetSiteCollectionList(IList<SPSite> Lists)
+        private string GetSiteCollectionList(IList<SPSite> SiteCollections)
         {
-            string[] ids = null;
-
-            ids = Lists.Select(i => i.ID.ToString()).ToArray();
+            string[] ids = SiteCollections.Select(i => i.ID.ToString()).ToArray();
 
             return string.Join(";", ids);
         }
@@ -145,10 +141,10 @@ namespace CodePlex.SharePointInstaller
 
         private IList<SPSite> GetSiteCollectionsAsList(string SiteCollsString)
         {
-            IList<SPSite> apps = new List<SPSite>();
+            IList<SPSite> sites = new List<SPSite>();
 
             if (SiteCollsString.Trim().Length == 0)
-                return apps;
+                return sites;
 
             string[] ids = SiteCollsString.Split(';');
 
@@ -161,10 +157,10 @@ namespace CodePlex.SharePointInstaller
                 // by them.
                 SPSite site = new SPSite(new Guid(id));
 
-                apps.Add(site);
+                sites.Add(site);
 
             }
-            return apps;
+            return sites;
         }
     }
 
