@@ -128,7 +128,7 @@ namespace Setup.Tests
                 Assert.Contains("WorkBox under 1.7", TestWorld.Find<Label>(form, "labelTitle").Text);
                 Assert.False(form.NextButton.Enabled);
 
-                CheckBox agree = TestWorld.Find<CheckBox>(form, "checkBox1");
+                CheckBox agree = TestWorld.Find<CheckBox>(form, "checkBoxAgree");
                 agree.Checked = true;
                 Assert.True(form.NextButton.Enabled);
                 agree.Checked = false;

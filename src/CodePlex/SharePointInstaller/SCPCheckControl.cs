@@ -18,13 +18,13 @@ namespace CodePlex.SharePointInstaller
         private System.Windows.Forms.Label labelInformation;
         private System.Windows.Forms.Label labelTitle;
         private System.Windows.Forms.ToolTip toolTip;
-        private System.Windows.Forms.CheckBox checkBox1;
+        private System.Windows.Forms.CheckBox checkBoxAgree;
         private System.Windows.Forms.Label labelDescription;
 
-        private String informationMessage1_Part = "An installation of SharePoint Column Protector Standard has been found on this system.";
-        private String informationMessage1_Part_2 = "SharePoint Column Protector Standard will be removed during installion of SharePoint Column Protector 2007. \r\nNote that all columns permission settings made with SCP Standard on selected site collections will be preserved. Contoso does not recommend upgrading SCP Standard to SCP 2007 if you are not convinced to purchase a license for the latter. \r\nReinstalling SCP Stanadard will cause the permissions to work improperly. If you want to test our product, choose an enviroment without SCP Standard.  ";
-        private String informationMessage2_Part = "An installation of WorkBox under 1.7 version has been found on this system.";
-        private String informationMessage2_Part_2 = "This version on Workbox delivers SCP Standard feature, which will be removed during installation of SharePoint Column Protector 2007. \r\nContoso recommends that after installing SCP 2007 you download and install Workox version 1.7 or higher, which is fully compatible with SCP 2007. More information on the subject can be found in SCP 2007 User Guide available on our Contoso Web site.";
+        private String scpStandardTitle = "An installation of SharePoint Column Protector Standard has been found on this system.";
+        private String scpStandardDescription = "SharePoint Column Protector Standard will be removed during installion of SharePoint Column Protector 2007. \r\nNote that all columns permission settings made with SCP Standard on selected site collections will be preserved. Contoso does not recommend upgrading SCP Standard to SCP 2007 if you are not convinced to purchase a license for the latter. \r\nReinstalling SCP Stanadard will cause the permissions to work improperly. If you want to test our product, choose an enviroment without SCP Standard.  ";
+        private String workBoxTitle = "An installation of WorkBox under 1.7 version has been found on this system.";
+        private String workBoxDescription = "This version on Workbox delivers SCP Standard feature, which will be removed during installation of SharePoint Column Protector 2007. \r\nContoso recommends that after installing SCP 2007 you download and install Workox version 1.7 or higher, which is fully compatible with SCP 2007. More information on the subject can be found in SCP 2007 User Guide available on our Contoso Web site.";
 
         #endregion
 
@@ -67,7 +67,7 @@ namespace CodePlex.SharePointInstaller
             // Next stays disabled until the box is ticked, and the box is cleared on every Open,
             // so returning to this page always asks for the agreement again.
             Form.NextButton.Enabled = false;
-            checkBox1.Checked = false;
+            checkBoxAgree.Checked = false;
         }
 
         /// <summary>
@@ -75,8 +75,8 @@ namespace CodePlex.SharePointInstaller
         /// </summary>
         void DisplaySCPStandardOnlyMessage()
         {
-            labelTitle.Text = informationMessage1_Part;
-            labelDescription.Text = informationMessage1_Part_2;
+            labelTitle.Text = scpStandardTitle;
+            labelDescription.Text = scpStandardDescription;
         }
 
         /// <summary>
@@ -84,22 +84,22 @@ namespace CodePlex.SharePointInstaller
         /// </summary>
         void DisplayWorkBoxWithSCPStandardMessage()
         {
-            labelTitle.Text = informationMessage2_Part;
-            labelDescription.Text = informationMessage2_Part_2;
+            labelTitle.Text = workBoxTitle;
+            labelDescription.Text = workBoxDescription;
         }
 
         /// <summary>
         /// Next is enabled exactly when the box is ticked; unticking it disables Next again.
         /// </summary>
-        void checkBox1_CheckedChanged(object sender, EventArgs e)
+        void checkBoxAgree_CheckedChanged(object sender, EventArgs e)
         {
-            if (checkBox1.Checked == true)
+            if (checkBoxAgree.Checked == true)
                 Form.NextButton.Enabled = true;
             else
                 Form.NextButton.Enabled = false;
         }
 
-        private void labelInformation_Click(object sender, EventArgs e)
+        private void labelTitle_Click(object sender, EventArgs e)
         {
         }
 
@@ -132,7 +132,7 @@ namespace CodePlex.SharePointInstaller
             this.labelInformation = new System.Windows.Forms.Label();
             this.labelTitle = new System.Windows.Forms.Label();
             this.toolTip = new System.Windows.Forms.ToolTip(this.components);
-            this.checkBox1 = new System.Windows.Forms.CheckBox();
+            this.checkBoxAgree = new System.Windows.Forms.CheckBox();
             this.labelDescription = new System.Windows.Forms.Label();
             this.SuspendLayout();
             // 
@@ -157,18 +157,18 @@ namespace CodePlex.SharePointInstaller
             this.labelTitle.TabIndex = 6;
             this.labelTitle.Text = "An installation of standard SharePoint Column Protector has been detected on this" +
                 " system !";
-            this.labelTitle.Click += new System.EventHandler(this.labelInformation_Click);
+            this.labelTitle.Click += new System.EventHandler(this.labelTitle_Click);
             // 
-            // checkBox1
+            // checkBoxAgree
             // 
-            this.checkBox1.AutoSize = true;
-            this.checkBox1.Location = new System.Drawing.Point(11, 212);
-            this.checkBox1.Name = "checkBox1";
-            this.checkBox1.Size = new System.Drawing.Size(353, 17);
-            this.checkBox1.TabIndex = 7;
-            this.checkBox1.Text = "Check this box if you agree and want to procced with the installation. ";
-            this.checkBox1.UseVisualStyleBackColor = true;
-            this.checkBox1.CheckedChanged += new System.EventHandler(this.checkBox1_CheckedChanged);
+            this.checkBoxAgree.AutoSize = true;
+            this.checkBoxAgree.Location = new System.Drawing.Point(11, 212);
+            this.checkBoxAgree.Name = "checkBoxAgree";
+            this.checkBoxAgree.Size = new System.Drawing.Size(353, 17);
+            this.checkBoxAgree.TabIndex = 7;
+            this.checkBoxAgree.Text = "Check this box if you agree and want to procced with the installation. ";
+            this.checkBoxAgree.UseVisualStyleBackColor = true;
+            this.checkBoxAgree.CheckedChanged += new System.EventHandler(this.checkBoxAgree_CheckedChanged);
             // 
             // labelDescription
             // 
@@ -187,7 +187,7 @@ namespace CodePlex.SharePointInstaller
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.Controls.Add(this.labelDescription);
-            this.Controls.Add(this.checkBox1);
+            this.Controls.Add(this.checkBoxAgree);
             this.Controls.Add(this.labelTitle);
             this.Controls.Add(this.labelInformation);
             this.Name = "SCPCheckControl";
