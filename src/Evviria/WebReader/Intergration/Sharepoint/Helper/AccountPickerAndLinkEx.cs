@@ -7,8 +7,6 @@ namespace Evviria.WebReader.Intergration.Sharepoint.Helper
         public AccountPickerAndLinkEx(string userName)
         {
             AccountPicker = new ManagedAccountPickerEx(userName);
-
-            string accountUsername = ((ManagedAccountPickerEx)AccountPicker).ManagedAccount.Username;
         }
     }
 }
